@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Utils;
-using DBQuery;
+using DataModel;
 using sql;
 using MySql.Data.MySqlClient;
 using DBMapper;

@@ -271,7 +271,7 @@ namespace PrintVersion1
                 if (images_.Count > 0)
                 {
                     for (int i = 0; i < images_.Count; i++)
-                        images_[i].Save(ImageSavePath + "\\" + ImagePrefixe + (images_.Count == 1 ? "" : "_page_" + (i + 1)) + ".jpg",
+                        images_[i].Save(Path.Combine(ImageSavePath, ImagePrefixe + (images_.Count == 1 ? "" : "_page_" + (i + 1)) + ".jpg"),
                             System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
             }

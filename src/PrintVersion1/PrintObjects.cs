@@ -297,7 +297,7 @@ namespace PrintVersion1
             }
             set
             {
-                values_["cellBackColor"] = value.ToString();
+                values_["cellBackColor"] = value.Name;
             }
         }
         public System.Drawing.Color ForeColor
@@ -681,19 +681,19 @@ namespace PrintVersion1
                 }
                 else
                 {
-                    float gamma1 = Image.Width / drawRect.Width;
-                    float gamma2 = Image.Height / drawRect.Height;
+                    float gamma1 = (float)Image.Width / drawRect.Width;
+                    float gamma2 = (float)Image.Height / drawRect.Height;
                     float gamma = Math.Max(gamma1, gamma2);
 
                     if (gamma1 < gamma2)
                     {
-                        drawRect.Width = (int)((float)drawRect.Width / gamma2);
+                        drawRect.Width = (int)((float)Image.Width / gamma2);
                     }
                     else
                     {
-                        drawRect.Height = (int)((float)drawRect.Height / gamma1);
+                        drawRect.Height = (int)((float)Image.Height / gamma1);
                     }
-
+                    gr.DrawImage(Image, drawRect, new Rectangle(0, 0, Image.Width, Image.Height), System.Drawing.GraphicsUnit.Pixel);
                 }
 
 
