@@ -45,10 +45,21 @@ namespace PrintVersion1
             Style = style;
         }
 
+        /// <summary>
+        /// Measured in pixels, which every GDI+ measures alike (Mono's ignores PageUnit when it
+        /// measures text), then turned into the page unit by the ratio of the font's heights.
+        /// </summary>
         public override float MeasureHeight(Graphics gr, float width)
         {
             using (Font f = Style.Font)
-                return gr.MeasureString(Text, f, new SizeF(width, float.MaxValue)).Height;
+            {
+                float pixels = f.GetHeight(gr.DpiY) / f.GetHeight(gr);
+                GraphicsUnit unit = gr.PageUnit;
+                gr.PageUnit = GraphicsUnit.Pixel;
+                float height = gr.MeasureString(Text, f, (int)(width * pixels)).Height;
+                gr.PageUnit = unit;
+                return height / pixels;
+            }
         }
 
         public override List<PreparedPrint.Item> PrintItems(Graphics gr)
