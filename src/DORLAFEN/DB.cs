@@ -223,6 +223,7 @@ namespace  DORLAFEN
 				}
 			} catch (Exception e) {
 				err = e.Message;
+				result = false;
 			}
 			
 			return result;
