@@ -328,6 +328,10 @@ public class CellLayoutFormat
             if (s != null)
                 mask_ = s;
 
+            // A self-closing TD has no content and no end element to skip to.
+            if (r.IsEmptyElement)
+                return true;
+
             // For a nested table, skips ahead to the first node named TABLE and loads it. If the
             // TD ends first, Table stays null.
             if (type_.ToUpper() == "TABLE")

@@ -22,8 +22,9 @@ namespace PrintVersion1
             public void AddItem(Item it) { items_.Add(it); }
 
             /// <summary>
-            /// Takes items whose top lies in (begin, cur_end]. Items are never cut, so a tall item
-            /// runs past its page. begin is advanced and items is replaced with what is left.
+            /// Takes items whose top lies in (begin, cur_end], on the first page any top up to
+            /// cur_end. Items are never cut, so a tall item runs past its page. begin is advanced
+            /// and items is replaced with what is left.
             /// </summary>
             private static List<Item> TakePage(RectangleF bounds, ref List<Item> items, ref float begin)
             {
@@ -31,12 +32,12 @@ namespace PrintVersion1
                 List<Item> ret = new List<Item>();
 
                 // The first band also covers the top margin. With Top 0.5 and Height 10, the first
-                // page takes tops in (0, 10.5] and the second takes (10.5, 20.5].
+                // page takes tops up to 10.5 and the second takes (10.5, 20.5].
                 float cur_end = (begin == 0 ? begin + bounds.Top + bounds.Height : begin + bounds.Height);
 
                 foreach (Item it in items)
                 {
-                    if ((it.Rectangle.Top > begin) && (it.Rectangle.Top <= cur_end))
+                    if ((begin == 0 || it.Rectangle.Top > begin) && (it.Rectangle.Top <= cur_end))
                     {
                         // Later pages are moved up by begin and down by the margin, so a top of 12
                         // becomes 12 - 10.5 + 0.5 = 2. The item itself is changed, so the source

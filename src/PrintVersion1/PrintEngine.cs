@@ -241,7 +241,8 @@ namespace PrintVersion1
             {
                 if ((RotatedPages.Contains(currentPage_)) && (!doc_.PrintController.IsPreview))
                 {
-                    Bitmap mem = new Bitmap(e.PageBounds.Width, e.PageBounds.Height, e.Graphics);
+                    // Not made from e.Graphics: on Mono, turning such a bitmap crashes libgdiplus.
+                    Bitmap mem = new Bitmap(e.PageBounds.Width, e.PageBounds.Height);
                     mem.SetResolution(100.0f, 100.0f);
                     Graphics gr = Graphics.FromImage(mem);
                     gr.PageUnit = GraphicsUnit.Inch;

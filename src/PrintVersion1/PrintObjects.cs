@@ -650,12 +650,12 @@ namespace PrintVersion1
             Rectangle drawRect = new Rectangle((int)(Rect.X * scale.X), (int)(Rect.Y * scale.Y), (int)(Rect.Width * scale.X), (int)(Rect.Height * scale.Y));
             if (Type == Types.Rectangle)
             {
-                gr.DrawRectangle(new Pen(Color, Border), drawRect);
                 if (Fill != Color.Transparent)
                 {
                     Brush b = new SolidBrush(Fill);
                     gr.FillRectangle(b, drawRect);
                 }
+                gr.DrawRectangle(new Pen(Color, Border), drawRect);
             }
             else if (Type == Types.Text)
             {
