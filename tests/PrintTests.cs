@@ -40,12 +40,12 @@ public class PrintTests
         public void Add(string path, bool deleteFile) { Delete = deleteFile; Added = path; }
     }
 
-    // Prints as the preview's Print button does. Mono's preview leaves its own controller on the
-    // document, where .NET puts the old one back, so the standard one is put back first.
+    // Presses the preview's Print button, then closes the preview.
     static void PrintFromPreview(Form f)
     {
-        var d = ((PrintPreviewDialog)f).Document;
-        f.BeginInvoke((Action)(() => { d.PrintController = new StandardPrintController(); d.Print(); f.Close(); }));
+        var bar = f.Controls.OfType<ToolBar>().Single();
+        var click = typeof(ToolBar).GetMethod("OnButtonClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        f.BeginInvoke((Action)(() => { click.Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(bar.Buttons[0]) }); f.Close(); }));
     }
 
     // Runs print and returns the text of the PDF that cups-pdf then writes to $HOME/PDF.
@@ -200,7 +200,7 @@ public class PrintTests
         // 100 pixels an inch, with the page inside half-inch margins.
         using (var b = new Bitmap(Path.Combine(dir, "pg_page_2.jpg")))
         {
-            Color red = b.GetPixel(100, 100), margin = b.GetPixel(20, 20);
+            Color red = b.GetPixel(100, 60), margin = b.GetPixel(20, 20);
             Assert.True(red.R > 200 && red.G < 50 && margin.G > 200, red + " " + margin);
         }
         Directory.Delete(dir, true);
