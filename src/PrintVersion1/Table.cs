@@ -90,8 +90,6 @@ namespace PrintVersion1
             page_ = page;
         }
 
-        public List<List<Item>> Rows { get { return rows_; } }
-
         public void AddRow(params Item[] items)
         {
             rows_.Add(items.ToList());
