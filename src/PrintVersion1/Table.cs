@@ -97,10 +97,18 @@ namespace PrintVersion1
 
         int Columns { get { return rows_.Count == 0 ? 1 : rows_.Max(r => r.Count); } }
 
+        /// <summary>
+        /// A row is as tall as its tallest item at the column width w.
+        /// </summary>
+        static float RowHeight(Graphics gr, List<Item> row, float w)
+        {
+            return row.Count == 0 ? 0 : row.Max(it => it.MeasureHeight(gr, w));
+        }
+
         public override float MeasureHeight(Graphics gr, float width)
         {
             float w = width / Columns;
-            return rows_.Sum(r => r.Count == 0 ? 0 : r.Max(it => it.MeasureHeight(gr, w)));
+            return rows_.Sum(r => RowHeight(gr, r, w));
         }
 
         /// <summary>
@@ -112,7 +120,7 @@ namespace PrintVersion1
             float y = area.Top;
             foreach (List<Item> row in rows_)
             {
-                float h = row.Count == 0 ? 0 : row.Max(it => it.MeasureHeight(gr, w));
+                float h = RowHeight(gr, row, w);
                 for (int i = 0; i < row.Count; i++)
                 {
                     row[i].Rectangle = new RectangleF(area.Left + w * i, y, w, h);
