@@ -126,7 +126,7 @@ public class TableLayoutFormat
     /// <summary>
     /// Pads every row to the widest row by widening its last cell. Example: one row has a single
     /// cell with colspan 3, another has two cells of span 1. Then max is 3, and the second row's
-    /// last cell gets ColSpan 3 - 2 + 1 = 2.
+    /// last cell gets ColSpan 1 + 3 - 2 = 2.
     /// </summary>
     public void AdjustColumnCount()
     {
@@ -141,7 +141,7 @@ public class TableLayoutFormat
         {
             if (r.ColumnCount < max)
             {
-                r.Cells[r.ColumnCount - 1].ColSpan = max - r.ColumnCount + 1;
+                r.Cells[r.Cells.Count - 1].ColSpan += max - r.ColumnCount;
             }
         }
     }

@@ -87,6 +87,9 @@ public class DBItemTests
         var all = new Person.List_t();
         Assert.True(Person.LoadAll(TestDb.Db, all, null));
         Assert.Equal(new[] { "ann", "bob" }, all.Select(p => p["name"]));
+        var viaFactory = new Person.List_t();
+        Assert.True(Person.LoadAll(TestDb.Db, viaFactory, new Person.Factory_t()));
+        Assert.Equal(new[] { "ann", "bob" }, viaFactory.Select(p => p["name"]));
         var made = new Person.List_t();
         Assert.True(Person.LoadList(TestDb.Db, "select * from t_person", made, new PersonFactory()));
         Assert.Equal("bob", made.Single()["name"]);

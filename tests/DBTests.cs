@@ -120,7 +120,8 @@ public class DBTests
         var tf = new TableFormat("t", "T");
         tf.FieldTypes["n"] = TableFormat.Type.Integer;
         tf.FieldTypes["s"] = TableFormat.Type.String;
-        Assert.Equal("5|'5'|'o\\'k'|7|null", string.Join("|", f.Value(5, "n", tf), f.Value(5, "s", tf), f.Value("o'k", "x", tf), f.Value(7, "x", tf), f.Value(null, "n", tf)));
+        tf.FieldTypes["d"] = TableFormat.Type.DateTime;
+        Assert.Equal("5|'5'|'o\\'k'|7|null|'2026-12-18 09:05:00'", string.Join("|", f.Value(5, "n", tf), f.Value(5, "s", tf), f.Value("o'k", "x", tf), f.Value(7, "x", tf), f.Value(null, "n", tf), f.Value(at, "d", tf)));
 
         var list = new List<Record>();
         for (int i = 0; i < 5; i++) list.Add(new Record { { "id", 0 }, { "name", "r" + i }, { "n", i } });

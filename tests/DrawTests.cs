@@ -124,17 +124,18 @@ public class DrawTests
     {
         Graphics g;
         Canvas(out g);
-        var f = new Font("Arial", 10);
+        var f = new Font("Arial", 10, FontStyle.Bold);
         SizeF s = g.MeasureString("word", f);
         SizeF ext;
         // Half the width and a quarter of the height: scaled by the width.
         Font f2 = Primitive.AppropriateFont(g, new StringFormat(), new Size((int)(s.Width * 2), (int)(s.Height * 4)), "word", f, out ext);
         Assert.InRange(f2.Size, 19f, 21f);
+        Assert.True(f2.Bold);
         // Wrapped to two lines, too tall: shrinks until the text fits on one.
         s = g.MeasureString("ab cd", f);
         var box = new Size((int)(s.Width * 0.8), (int)(s.Height * 1.4));
         f2 = Primitive.AppropriateFont(g, new StringFormat(), box, "ab cd", f, out ext);
-        Assert.True(f2.Size < 10 && ext.Height < box.Height, f2.Size + " " + ext);
+        Assert.True(f2.Size < 10 && f2.Bold && ext.Height < box.Height, f2 + " " + ext);
     }
 
     [Fact]

@@ -21,7 +21,7 @@ public class LayoutTests
         var t = Load(@"<?xml version=""1.0""?><form><Table>
  <tr><td colspan=""3"" name=""title"" style=""fontSize:14"">Customer</td></tr>
  <tr><td>Name</td><TD type=""text"" member=""name"" length=""40"" mask=""&gt;L"" width=""120""></TD></tr>
- <tr><td type=""table"" name=""addr""><table>
+ <tr><td type=""table"" name=""addr"" colspan=""2""><table>
   <tr><td type=""combo"" member=""city"" source=""cities"" key=""id"" display=""name"" name=""c""></td>
    <td type=""checkbox"" member=""active"" name=""title"">Active</td></tr></table></td></tr>
 </Table></form>");

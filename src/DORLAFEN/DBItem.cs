@@ -382,7 +382,7 @@ namespace DORLAFEN
                     else
                     {
                         entry = factory.Create(reader);
-                        if (entry != null)
+                        if (entry != null && entry.ReadFields(reader))
                         {
                             results.Add(entry);
                         }

@@ -107,6 +107,9 @@ namespace DORLAFEN
 					case TableFormat.Type.String:
 						rtnval = System.String.Format ("'{0}'", System.String.Format ("{0}", value).Replace ("\\", "\\\\").Replace ("'", "\\'"));
 						break;
+					default:
+						rtnval = Value(value);
+						break;
 					}
 				}
 				else

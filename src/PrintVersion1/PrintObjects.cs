@@ -598,7 +598,7 @@ namespace PrintVersion1
                 {
                     //Adjust width
                     sz = sz / w;
-                    f = new System.Drawing.Font(f.FontFamily, sz);
+                    f = new System.Drawing.Font(f.FontFamily, sz, f.Style);
                 }
                 else if (h < 0.95)
                 {
@@ -613,7 +613,7 @@ namespace PrintVersion1
                         extent = g.MeasureString(s, new System.Drawing.Font(f.FontFamily, sz + (new_sz - sz) * i / 10, f.Style), layoutSize.Width, sf);
                         if (extent.Height >= layoutSize.Height)
                         {
-                            f = new System.Drawing.Font(f.FontFamily, sz + (new_sz - sz) * (i - 1) / 10);
+                            f = new System.Drawing.Font(f.FontFamily, sz + (new_sz - sz) * (i - 1) / 10, f.Style);
                             break;
                         }
                     }
@@ -630,7 +630,7 @@ namespace PrintVersion1
                         extent = g.MeasureString(s, new System.Drawing.Font(f.FontFamily, sz + i * (new_sz - sz) / 10, f.Style), layoutSize.Width, sf);
                         if (extent.Height < layoutSize.Height)
                         {
-                            f = new System.Drawing.Font(f.FontFamily, sz + i * (new_sz - sz) / 10);
+                            f = new System.Drawing.Font(f.FontFamily, sz + i * (new_sz - sz) / 10, f.Style);
                             break;
                         }
                     }
@@ -862,6 +862,8 @@ namespace PrintVersion1
         {
             printPages_ = null;
             splitPages_ = null;
+            foreach (Page p in pages_)
+                p.ClearSizes();
         }
         /// <summary>
         /// Built once until ClearPrintPages is called. Every page gets the given bounds, but a
