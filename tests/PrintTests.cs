@@ -64,6 +64,20 @@ public class PrintTests
         throw new TimeoutException("no PDF in " + dir);
     }
 
+    // Whether a cell, in inches, holds dark pixels (its text) on a page image of dpi pixels an inch.
+    // Its edges are left out, where JPEG blurs the colours that meet.
+    static bool HasText(Bitmap b, RectangleF cell, float dpi)
+    {
+        cell.Inflate(-0.05f, -0.05f);
+        for (int x = (int)(cell.Left * dpi); x < cell.Right * dpi; x++)
+            for (int y = (int)(cell.Top * dpi); y < cell.Bottom * dpi; y++)
+            {
+                Color c = b.GetPixel(x, y);
+                if (c.R < 100 && c.G < 100 && c.B < 100) return true;
+            }
+        return false;
+    }
+
     static int Pages(string pdf) { return Regex.Matches(pdf, @"/Type\s*/Page\b").Count; }
 
     static string NewDir()
@@ -108,13 +122,26 @@ public class PrintTests
     public void PreviewsDocument()
     {
         var d = new Doc();
-        var seen = Dialogs.Answer(d.Preview, f => { f.Refresh(); f.Close(); });
+        Bitmap page = null;
+        float dpi = 0;
+        var seen = Dialogs.Answer(d.Preview, f =>
+        {
+            f.Refresh();
+            var infos = typeof(PrintPreviewControl).GetField("page_infos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var info = ((PreviewPageInfo[])infos.GetValue(((PrintPreviewDialog)f).PrintPreviewControl))[0];
+            page = new Bitmap(info.Image);
+            dpi = info.Image.Width * 100f / info.PhysicalSize.Width;
+            f.Close();
+        });
         Assert.IsAssignableFrom<PrintPreviewDialog>(Assert.Single(seen));
         Assert.Equal(3, d.PrintPages.Count);
-        // Create runs once, and the next preview prepares the pages again.
+        Assert.True(HasText(page, d.PrintPages[0].Items[2].Rectangle, dpi));
+        // Create runs once, and the next preview prepares the pages again, for the new layout.
         var first = d.PrintPages;
+        d.Landscape = true;
         Dialogs.Answer(d.Preview, f => { f.Refresh(); f.Close(); });
         Assert.NotSame(first, d.PrintPages);
+        Assert.True(d.PrintPages[0].Items[0].Rectangle.Width > first[0].Items[0].Rectangle.Width);
         Assert.Equal(new[] { 3, 3 }, new[] { d.Pages.Count, d.PrintPages.Count });
         first = d.PrintPages;
         d.DirectPrint();
@@ -200,8 +227,9 @@ public class PrintTests
         // 100 pixels an inch, with the page inside half-inch margins.
         using (var b = new Bitmap(Path.Combine(dir, "pg_page_2.jpg")))
         {
-            Color red = b.GetPixel(100, 60), margin = b.GetPixel(20, 20);
+            Color red = b.GetPixel(300, 60), margin = b.GetPixel(20, 20);
             Assert.True(red.R > 200 && red.G < 50 && margin.G > 200, red + " " + margin);
+            Assert.True(HasText(b, d.PrintPages[1].Items[2].Rectangle, 100));
         }
         Directory.Delete(dir, true);
     }

@@ -224,7 +224,12 @@ namespace PrintVersion1
                 }
 
                 Pen clr = new Pen(color_);
-                gr.DrawString(text_, font_, clr.Brush, rect, Format);
+                // Drawn in pixels, where Mono's GDI+ places text whatever the PageUnit.
+                float pixels = font_.GetHeight(gr.DpiY) / font_.GetHeight(gr);
+                GraphicsUnit unit = gr.PageUnit;
+                gr.PageUnit = GraphicsUnit.Pixel;
+                gr.DrawString(text_, font_, clr.Brush, new RectangleF(rect.X * pixels, rect.Y * pixels, rect.Width * pixels, rect.Height * pixels), Format);
+                gr.PageUnit = unit;
             }
         }
     }

@@ -46,19 +46,19 @@ namespace PrintVersion1
         }
 
         /// <summary>
-        /// Measured in pixels, which every GDI+ measures alike (Mono's ignores PageUnit when it
-        /// measures text), then turned into the page unit by the ratio of the font's heights.
+        /// Measured in pixels on a screen-resolution Graphics of its own, which every GDI+ measures
+        /// alike (Mono's ignores PageUnit and the printer's resolution when it measures text), then
+        /// turned into gr's page unit by the ratio of the font's heights.
         /// </summary>
         public override float MeasureHeight(Graphics gr, float width)
         {
             using (Font f = Style.Font)
+            using (Bitmap bmp = new Bitmap(1, 1))
+            using (Graphics screen = Graphics.FromImage(bmp))
             {
-                float pixels = f.GetHeight(gr.DpiY) / f.GetHeight(gr);
-                GraphicsUnit unit = gr.PageUnit;
-                gr.PageUnit = GraphicsUnit.Pixel;
-                float height = gr.MeasureString(Text, f, (int)(width * pixels)).Height;
-                gr.PageUnit = unit;
-                return height / pixels;
+                screen.PageUnit = GraphicsUnit.Pixel;
+                float pixels = f.GetHeight(screen.DpiY) / f.GetHeight(gr);
+                return screen.MeasureString(Text, f, (int)(width * pixels)).Height / pixels;
             }
         }
 
