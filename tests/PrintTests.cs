@@ -111,9 +111,8 @@ public class PrintTests
         d.PrintPages[0].Print(g);
         Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb(), Color.White.ToArgb() },
             new[] { bmp.GetPixel(15, 25), bmp.GetPixel(150, (int)r[6].Y + 2), bmp.GetPixel(300, 25) }.Select(c => c.ToArgb()));
-        // After ClearSizes the layout follows new bounds.
+        // After ClearPrintPages, which clears the pages' sizes, the layout follows new bounds.
         d.ClearPrintPages();
-        d.Pages.ForEach(p => p.ClearSizes());
         d.PreparePrintPages(g, new RectangleF(0, 0, 600, 400));
         Assert.Equal(300, d.PrintPages[0].Items[1].Rectangle.Width);
     }
@@ -127,6 +126,7 @@ public class PrintTests
         var seen = Dialogs.Answer(d.Preview, f =>
         {
             f.Refresh();
+            // Mono's preview control keeps its page images in page_infos.
             var infos = typeof(PrintPreviewControl).GetField("page_infos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             var info = ((PreviewPageInfo[])infos.GetValue(((PrintPreviewDialog)f).PrintPreviewControl))[0];
             page = new Bitmap(info.Image);
