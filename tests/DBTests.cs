@@ -92,6 +92,13 @@ public class DBTests
         Assert.Single(Dialogs.Answer(() => ok = DB.ExecuteOnRowMessage(Conn, new[] { "insert into t_db(name) values('h')", "insert into t_db(name) values('g')" }), f => f.Close()));
         Assert.False(ok);
         Assert.Equal(4L, Count());
+
+        // A closed connection starts no transaction: each form reports the failure.
+        var closed = new MySql.Data.MySqlClient.MySqlConnection();
+        Assert.False(DB.ExecuteInTran(closed, new List<IDbCommand> { DB.QueryCommand("select 1", closed, null) }, ref err));
+        Assert.False(DB.ExecuteInTran(closed, "select 1", null, ref err) || DB.ExecuteInTran(closed, "select 1", ref err));
+        Assert.Single(Dialogs.Answer(() => ok = DB.ExecuteOnRowMessage(closed, "select 1"), f => f.Close()));
+        Assert.False(ok);
     }
 
     [Fact]
@@ -122,6 +129,12 @@ public class DBTests
         tf.FieldTypes["s"] = TableFormat.Type.String;
         tf.FieldTypes["d"] = TableFormat.Type.DateTime;
         Assert.Equal("5|'5'|'o\\'k'|7|null|'2026-12-18 09:05:00'", string.Join("|", f.Value(5, "n", tf), f.Value(5, "s", tf), f.Value("o'k", "x", tf), f.Value(7, "x", tf), f.Value(null, "n", tf), f.Value(at, "d", tf)));
+        // Numbers keep a decimal point whatever the user's culture.
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        tf.FieldTypes["v"] = TableFormat.Type.Double;
+        try { Assert.Equal("3.5|3.5|3.5", string.Join("|", f.Value(3.5), f.Value(3.5, "v", tf), f.Value(3.5, "x", tf))); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
         var list = new List<Record>();
         for (int i = 0; i < 5; i++) list.Add(new Record { { "id", 0 }, { "name", "r" + i }, { "n", i } });

@@ -24,6 +24,7 @@ public class UtilsTests
     {
         Assert.Equal(14, U.PackTypedObject(5).Length);
         Assert.Equal("abc", U.UnpackTypeObject(U.PackTypedObject("abc")));
+        Assert.Equal("ёж", U.UnpackTypeObject(U.PackTypedObject("ёж")));
         var at = new DateTime(2026, 12, 18, 9, 5, 0);
         var vals = new object[] { 5, 6u, 7L, 8UL, 1.5f, 2.5, true, "abc", "", null, new byte[] { 1, 2 }, at };
         var back = U.UnpackTypeObjectList(U.PackTypeObjectList(vals));
@@ -98,6 +99,8 @@ public class UtilsTests
         Assert.Equal("30 Minute", c.AvailableStep.Name);
         c.Start = new TimeSpan(9, 5, 0);
         Assert.Null(c.AvailableStep);
+        c.EndTime = new TimeSpan(8, 0, 0);
+        Assert.Equal(0u, c.Length);
 
         Assert.False(Shift.Conflicted(s, new Shift(StepType.Type.Hour, new TimeSpan(10, 0, 0), 1)));
         Assert.True(Shift.Conflicted(s, new Shift(StepType.Type.Minute30, new TimeSpan(9, 30, 0), 1)));

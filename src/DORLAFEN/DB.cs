@@ -194,9 +194,9 @@ namespace  DORLAFEN
 					break;
 			}
 			if (result) {
-				tran.Commit();
+				if (tran != null) tran.Commit();
 			} else {
-				tran.Rollback();
+				if (tran != null) tran.Rollback();
 				MessageBox.Show(error);
 			}
 			
@@ -331,9 +331,9 @@ namespace  DORLAFEN
 			}
 
 			if (result) {
-				tran.Commit();
+				if (tran != null) tran.Commit();
 			} else {
-				tran.Rollback();
+				if (tran != null) tran.Rollback();
 			}
 
 			return result;
@@ -352,11 +352,11 @@ namespace  DORLAFEN
 			}
 			bool result = ExecuteOnRow(cmd, ref err);
 			if (result) {
-				tran.Commit();
+				if (tran != null) tran.Commit();
 				return result;
 			}
 
-			tran.Rollback();
+			if (tran != null) tran.Rollback();
 			return result;
 		}
 
@@ -368,11 +368,11 @@ namespace  DORLAFEN
 			IDbTransaction tran = BeginTransaction(conn);
 			bool result = ExecuteOnRow(QueryCommand(query, conn, tran), ref err);
 			if (result) {
-				tran.Commit();
+				if (tran != null) tran.Commit();
 				return result;
 			}
 
-			tran.Rollback();
+			if (tran != null) tran.Rollback();
 			return result;
 		}
 

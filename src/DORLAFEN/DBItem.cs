@@ -391,8 +391,10 @@ namespace DORLAFEN
                 reader.Close();
                 return true;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Common.Logger.Log(e.Message);
+                reader.Close();
             }
             return false;
         }

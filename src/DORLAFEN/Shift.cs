@@ -64,9 +64,9 @@ namespace DORLAFEN
         public TimeSpan FullTime { get { return new TimeSpan(StepType.Steps[step_].Time.Ticks * length_); } }
         /// <summary>
         /// The setter keeps whole steps only. Start 9:00 and end 10:40 with 15 Minute steps give 6
-        /// units, which end at 10:30.
+        /// units, which end at 10:30. An end before the start gives 0 units.
         /// </summary>
-        public TimeSpan EndTime { get { return StartTime + FullTime; } set { length_ = (uint)((value - start_).Ticks / StepType.Steps[step_].Time.Ticks); } }
+        public TimeSpan EndTime { get { return StartTime + FullTime; } set { length_ = (uint)(Math.Max(0, (value - start_).Ticks) / StepType.Steps[step_].Time.Ticks); } }
         public TimeSpan Start { get { return start_; } set { start_ = value; } }
         public uint Length { get { return length_; } set { length_ = value; } }
         public StepType.Type Step { get { return step_; } set { step_ = value; } }

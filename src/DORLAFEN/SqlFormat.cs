@@ -79,7 +79,7 @@ namespace DORLAFEN
 			}
 			else
 			{
-				rtnval = System.String.Format("{0}", value);
+				rtnval = System.String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", value);
 			}
 			return rtnval;
 		}
@@ -101,7 +101,7 @@ namespace DORLAFEN
 						rtnval = System.String.Format ("{0}", value);
 						break;
 					case TableFormat.Type.Double:
-						rtnval = System.String.Format ("{0}", value);
+						rtnval = System.String.Format (System.Globalization.CultureInfo.InvariantCulture, "{0}", value);
 						break;
 					case TableFormat.Type.Text:
 					case TableFormat.Type.String:
@@ -117,7 +117,7 @@ namespace DORLAFEN
 					if (value.GetType () == typeof(string)) {
 						rtnval = System.String.Format ("'{0}'", System.String.Format ("{0}", value).Replace ("\\", "\\\\").Replace ("'", "\\'"));
 					} else {
-						rtnval = System.String.Format ("{0}", value);
+						rtnval = System.String.Format (System.Globalization.CultureInfo.InvariantCulture, "{0}", value);
 					}
 				}
 			}

@@ -176,7 +176,7 @@ namespace DORLAFEN
 			switch ((DbType)type) {
 				case DbType.Single: res = BitConverter.ToSingle(data, 0); break;
 				case DbType.Double: res = BitConverter.ToDouble(data, 0); break;
-				case DbType.String: res = (data != null && data.Length > 0) ? Encoding.ASCII.GetString(data) : ""; break;
+				case DbType.String: res = (data != null && data.Length > 0) ? Encoding.UTF8.GetString(data) : ""; break;
 				case DbType.DateTime: res = new DTime(new DateTime(BitConverter.ToInt64(data, 0))); break;
 				case DbType.Int32:  res = BitConverter.ToInt32(data, 0); break;
 				case DbType.UInt32:  res = BitConverter.ToUInt32(data, 0); break;
@@ -285,7 +285,7 @@ namespace DORLAFEN
 					data = (byte[])o;
 					type = (byte)DbType.Object;
 				} else if (o.GetType() == typeof(string)) {
-					data = Encoding.ASCII.GetBytes(o as string);
+					data = Encoding.UTF8.GetBytes(o as string);
 					type = (byte)DbType.String;
 				} else if (o.GetType() == typeof(DateTime)) {
 					data = BitConverter.GetBytes(((DateTime)o).Ticks);
