@@ -102,6 +102,9 @@ public class DrawTests
         a = new AdjustedText("one", FontFamily.GenericSansSerif, 9);
         a.Adjust(g, 150, 80);
         Assert.Equal(9f, a.font_.Size);
+        // A box that nothing fits gets the smallest size.
+        a.Adjust(g, 0, 0);
+        Assert.True(a.font_.Size > 0);
         var f = new Font("Arial", 10);
         SizeF s = g.MeasureString("ab cd", f);
         Assert.Equal(-1, AdjustedText.CheckTextInBox(g, "ab cd", f, s.Width * 2, s.Height * 1.5f));

@@ -162,12 +162,13 @@ public class PrintTests
         {
             var text = f as AskText;
             if (f is AskItem) asked.Add(f.Controls.OfType<ComboBox>().Single().Items[0]);
-            if (text != null) { asked.Add(text.Value); text.Value = "1, 3-5;12-"; }
+            if (text != null) { asked.Add(text.Value); text.Value = "-1, 3-5;12-, "; }
             if (f is PrintPreviewDialog) { asked.Add(((PrintPreviewDialog)f).Document.PrinterSettings.Duplex); PrintFromPreview(f); }
             else f.DialogResult = DialogResult.OK;
         }));
         Assert.Equal(new object[] { Duplex.Vertical, new PrinterSettings().PrinterName, "12 - " }, asked);
-        Assert.Equal(new[] { "12,0", "1,1", "3,5", "12,-1" }, d.PageRange.Select(r => string.Join(",", r)));
+        // The text replaces the ranges it was filled from; its blank piece adds none.
+        Assert.Equal(new[] { "-1,1", "3,5", "12,-1" }, d.PageRange.Select(r => string.Join(",", r)));
         Assert.Equal(2, Pages(pdf));
         Match m = Regex.Match(pdf, @"/MediaBox\s*\[0 0 (\d+) (\d+)\]");
         Assert.True(int.Parse(m.Groups[1].Value) > int.Parse(m.Groups[2].Value), m.Value);

@@ -23,6 +23,7 @@ public class StyleTests
         var sum = d + new Style("fontSize:8") + "align:far";
         Assert.Equal(new object[] { 8f, Style.GAlignment.Right, FontStyle.Bold }, new object[] { sum.FontSize, sum.Align, sum.FontStyle });
         Assert.Equal(12f, d.FontSize);
+        Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), b.BackColor(Color.FromArgb(1, 2, 3)).CellBackColor.ToArgb());
     }
 
     [Fact]

@@ -132,38 +132,38 @@ namespace PrintVersion1
 
                 if (backColor_ != Color.Empty)
                 {
-                    Pen bck = new Pen(backColor_);
-                    gr.FillRectangle(bck.Brush, rect);
+                    using (Brush bck = new SolidBrush(backColor_))
+                        gr.FillRectangle(bck, rect);
                 }
                 if (topBorderWidth_ > 0)
                 {
-                    Pen brd = new Pen(color_, topBorderWidth_);
-                    gr.DrawLine(brd, rect.Left, rect.Top, rect.Right, rect.Top);
+                    using (Pen brd = new Pen(color_, topBorderWidth_))
+                        gr.DrawLine(brd, rect.Left, rect.Top, rect.Right, rect.Top);
                 }
                 if (bottomBorderWidth_ > 0)
                 {
-                    Pen brd = new Pen(color_, bottomBorderWidth_);
-                    gr.DrawLine(brd, rect.Left, rect.Bottom, rect.Right, rect.Bottom);
+                    using (Pen brd = new Pen(color_, bottomBorderWidth_))
+                        gr.DrawLine(brd, rect.Left, rect.Bottom, rect.Right, rect.Bottom);
                 }
                 if (rightBorderWidth_ > 0)
                 {
-                    Pen brd = new Pen(color_, rightBorderWidth_);
-                    gr.DrawLine(brd, rect.Right, rect.Bottom, rect.Right, rect.Top);
+                    using (Pen brd = new Pen(color_, rightBorderWidth_))
+                        gr.DrawLine(brd, rect.Right, rect.Bottom, rect.Right, rect.Top);
                 }
                 if (leftBorderWidth_ > 0)
                 {
-                    Pen brd = new Pen(color_, leftBorderWidth_);
-                    gr.DrawLine(brd, rect.Left, rect.Bottom, rect.Left, rect.Top);
+                    using (Pen brd = new Pen(color_, leftBorderWidth_))
+                        gr.DrawLine(brd, rect.Left, rect.Bottom, rect.Left, rect.Top);
                 }
                 // Drawn after the side lines, so it covers them. ellipceBorder affects only this
                 // outer border.
                 if (outerBorderWidth_ > 0)
                 {
-                    Pen brd = new Pen(color_, outerBorderWidth_);
-                    if (this.ellipceBorder)
-                        gr.DrawEllipse(brd, rect.X, rect.Y, rect.Width, rect.Height);
-                    else
-                        gr.DrawRectangle(brd, rect.X, rect.Y, rect.Width, rect.Height);
+                    using (Pen brd = new Pen(color_, outerBorderWidth_))
+                        if (this.ellipceBorder)
+                            gr.DrawEllipse(brd, rect.X, rect.Y, rect.Width, rect.Height);
+                        else
+                            gr.DrawRectangle(brd, rect.X, rect.Y, rect.Width, rect.Height);
                 }
             }
         }
@@ -230,6 +230,7 @@ namespace PrintVersion1
                 gr.PageUnit = GraphicsUnit.Pixel;
                 gr.DrawString(text_, font_, clr.Brush, new RectangleF(rect.X * pixels, rect.Y * pixels, rect.Width * pixels, rect.Height * pixels), Format);
                 gr.PageUnit = unit;
+                clr.Dispose();
             }
         }
     }

@@ -157,16 +157,18 @@ namespace PrintVersion1
                 }
                 if (asker.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    // Each piece becomes [from,to] and is added to PageRange after any ranges
-                    // already there. "4" gives [4,4], "3-5" gives [3,5], and "12-" gives [12,-1],
-                    // with -1 meaning no upper bound. Non-numeric text makes Convert.ToInt32
-                    // throw.
+                    // The text replaces the ranges it was filled from, and each piece becomes
+                    // [from,to]. "4" gives [4,4], "3-5" gives [3,5], "12-" gives [12,-1] and "-5"
+                    // gives [-1,5], with -1 meaning no bound. Blank pieces are skipped.
+                    // Non-numeric text makes Convert.ToInt32 throw.
+                    source_.PageRange.Clear();
                     if (asker.Value.Length > 0)
                         foreach (string srange in asker.Value.Trim().Split(new char[] { ',', ';' }))
                         {
                             string[] w = srange.Trim().Split(new char[] { '-' });
-                            if (w.Length == 0) continue;
-                            int[] range = new int[2] { Convert.ToInt32(w[0]), Convert.ToInt32(w[0]) };
+                            if (srange.Trim().Length == 0) continue;
+                            int from = (w[0].Trim().Length == 0 ? -1 : Convert.ToInt32(w[0]));
+                            int[] range = new int[2] { from, from };
                             if (w.Length > 1)
                                 range[1] = (w[1].Trim().Length == 0 ? -1 : Convert.ToInt32(w[1]));
                             source_.PageRange.Add(range);
@@ -234,6 +236,7 @@ namespace PrintVersion1
                     gr.Clear(Color.White);
                     // In image mode the page goes only to the bitmap and is not turned.
                     PrintPage(e, gr);
+                    gr.Dispose();
                     images_.Add(mem);
                 }
             }
@@ -260,6 +263,8 @@ namespace PrintVersion1
                     RectangleF dest = new RectangleF(0.0f, 0.0f, mem.Width, mem.Height);
                     e.Graphics.DrawImage(mem, src, dest, GraphicsUnit.Pixel);
                     e.Graphics.Flush();
+                    gr.Dispose();
+                    mem.Dispose();
                 }
                 else
                     PrintPage(e, e.Graphics);
@@ -274,6 +279,8 @@ namespace PrintVersion1
                     for (int i = 0; i < images_.Count; i++)
                         images_[i].Save(Path.Combine(ImageSavePath, ImagePrefixe + (images_.Count == 1 ? "" : "_page_" + (i + 1)) + ".jpg"),
                             System.Drawing.Imaging.ImageFormat.Jpeg);
+                    images_.ForEach(i => i.Dispose());
+                    images_.Clear();
                 }
             }
             TimeProfile.Stop(timeProName);

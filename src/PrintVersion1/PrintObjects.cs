@@ -291,13 +291,13 @@ namespace PrintVersion1
                 System.Drawing.Color c = System.Drawing.Color.Empty;
                 if (values_.ContainsKey("cellBackColor"))
                 {
-                    c = System.Drawing.Color.FromName(values_["cellBackColor"]);
+                    c = System.Drawing.ColorTranslator.FromHtml(values_["cellBackColor"]);
                 }
                 return c;
             }
             set
             {
-                values_["cellBackColor"] = value.Name;
+                values_["cellBackColor"] = System.Drawing.ColorTranslator.ToHtml(value);
             }
         }
         public System.Drawing.Color ForeColor
@@ -475,8 +475,9 @@ namespace PrintVersion1
             catch (Exception ex)            
             {
             }
-            size_ = s;
-            font_ = new Font(family_, s);
+            // When nothing fits, not even near 0, the smallest size the search tells apart is kept.
+            size_ = s > 0 ? s : error;
+            font_ = new Font(family_, size_);
             Lines = Split(gr, text_, font_, width);
             SizeF s1 = Measure(Lines, gr, font_);
             Width = s1.Width;
@@ -654,6 +655,7 @@ namespace PrintVersion1
                 {
                     Brush b = new SolidBrush(Fill);
                     gr.FillRectangle(b, drawRect);
+                    b.Dispose();
                 }
                 gr.DrawRectangle(new Pen(Color, Border), drawRect);
             }
