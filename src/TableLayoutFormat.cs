@@ -126,7 +126,7 @@ public class TableLayoutFormat
     /// <summary>
     /// Pads every row to the widest row by widening its last cell. Example: one row has a single
     /// cell with colspan 3, another has two cells of span 1. Then max is 3, and the second row's
-    /// last cell gets ColSpan 1 + 3 - 2 = 2.
+    /// last cell gets ColSpan 1 + 3 - 2 = 2. A row with no cells stays empty.
     /// </summary>
     public void AdjustColumnCount()
     {
@@ -139,7 +139,7 @@ public class TableLayoutFormat
 
         foreach (RowLayoutFormat r in rows_)
         {
-            if (r.ColumnCount < max)
+            if (r.ColumnCount < max && r.Cells.Count > 0)
             {
                 r.Cells[r.Cells.Count - 1].ColSpan += max - r.ColumnCount;
             }

@@ -45,9 +45,11 @@ public class LayoutTests
     [Fact]
     public void EmptyCellsKeepTheRowsAfterThem()
     {
-        var t = Load("<table><tr><td type='text' member='a'/><td>B</td></tr><tr><td type='table'/><td/></tr><tr><td>C</td></tr></table>");
-        Assert.Equal(new[] { 2, 2, 1 }, t.Rows.Select(r => r.Cells.Count));
+        var t = Load("<table><tr><td type='text' member='a'/><td>B</td></tr><tr><td type='table'/><td/></tr><tr><td>C</td></tr><tr></tr></table>");
+        Assert.Equal(new[] { 2, 2, 1, 0 }, t.Rows.Select(r => r.Cells.Count));
         Assert.Equal(new[] { "a" }, t.Members);
+        t.AdjustColumnCount();
+        Assert.Equal(new[] { 2, 2, 2, 0 }, t.Rows.Select(r => r.ColumnCount));
     }
 
     [Fact]

@@ -47,6 +47,8 @@ namespace UI
                 float cliptop = rects[i].Y + (rects[i].Height - size.Height) / 2;
                 float clipleft = rects[i].X + (rects[i].Width - size.Width) / 2;
                 gr.DrawString(cs, f, c2.Brush, new RectangleF(clipleft, cliptop, size.Width, size.Height));
+                c1.Dispose();
+                c2.Dispose();
 
                 // Thin separator between segments, with none before the first.
                 if (i > 0)
