@@ -279,7 +279,7 @@ namespace PrintVersion1
                     for (int i = 0; i < images_.Count; i++)
                         images_[i].Save(Path.Combine(ImageSavePath, ImagePrefixe + (images_.Count == 1 ? "" : "_page_" + (i + 1)) + ".jpg"),
                             System.Drawing.Imaging.ImageFormat.Jpeg);
-                    images_.ForEach(i => i.Dispose());
+                    images_.ForEach(img => img.Dispose());
                     images_.Clear();
                 }
             }

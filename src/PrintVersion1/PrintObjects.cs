@@ -475,7 +475,7 @@ namespace PrintVersion1
             catch (Exception ex)            
             {
             }
-            // When nothing fits, not even near 0, the smallest size the search tells apart is kept.
+            // When nothing fits, s stays 0, which no Font takes: the search's precision is used.
             size_ = s > 0 ? s : error;
             font_ = new Font(family_, size_);
             Lines = Split(gr, text_, font_, width);
@@ -653,9 +653,8 @@ namespace PrintVersion1
             {
                 if (Fill != Color.Transparent)
                 {
-                    Brush b = new SolidBrush(Fill);
-                    gr.FillRectangle(b, drawRect);
-                    b.Dispose();
+                    using (Brush b = new SolidBrush(Fill))
+                        gr.FillRectangle(b, drawRect);
                 }
                 gr.DrawRectangle(new Pen(Color, Border), drawRect);
             }
