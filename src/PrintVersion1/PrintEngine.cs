@@ -255,13 +255,12 @@ namespace PrintVersion1
 
                     mem.RotateFlip(RotateFlipType.Rotate180FlipNone);
 
-                    // With this overload the first rectangle is the destination, in inches because
-                    // PageUnit is Inch. The second is the whole bitmap in pixels. For example, 850
-                    // px / 100 dpi = 8.5 in.
-                    RectangleF src = new RectangleF(0.0f, 0.0f, mem.Width / mem.HorizontalResolution,
+                    // The destination is in inches because PageUnit is Inch, and the source is the
+                    // whole bitmap in pixels. For example, 850 px / 100 dpi = 8.5 in.
+                    RectangleF dest = new RectangleF(0.0f, 0.0f, mem.Width / mem.HorizontalResolution,
                                         mem.Height / mem.VerticalResolution);
-                    RectangleF dest = new RectangleF(0.0f, 0.0f, mem.Width, mem.Height);
-                    e.Graphics.DrawImage(mem, src, dest, GraphicsUnit.Pixel);
+                    RectangleF src = new RectangleF(0.0f, 0.0f, mem.Width, mem.Height);
+                    e.Graphics.DrawImage(mem, dest, src, GraphicsUnit.Pixel);
                     e.Graphics.Flush();
                     gr.Dispose();
                     mem.Dispose();
