@@ -183,7 +183,7 @@ namespace PrintVersion1
                 // The whole image is stretched to rect, so its aspect ratio is not kept.
                 RectangleF img_rect = new RectangleF(0, 0, image_.Width, image_.Height);
 
-                gr.DrawImage(image_, (RectangleF)rect, (RectangleF)img_rect, GraphicsUnit.Pixel);
+                gr.DrawImage(image_, rect, img_rect, GraphicsUnit.Pixel);
             }
         }
 
@@ -220,7 +220,7 @@ namespace PrintVersion1
                 {
                     SizeF fin_size;
                     this.font_ = Primitive.AppropriateFont(gr, Format, new Size((int)rect.Width, (int)rect.Height),
-                        (string)this.text_, this.font_, out fin_size);
+                        this.text_, this.font_, out fin_size);
                 }
 
                 Pen clr = new Pen(color_);

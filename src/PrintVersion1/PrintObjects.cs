@@ -682,17 +682,16 @@ namespace PrintVersion1
                 }
                 else
                 {
-                    float gamma1 = (float)Image.Width / drawRect.Width;
-                    float gamma2 = (float)Image.Height / drawRect.Height;
-                    float gamma = Math.Max(gamma1, gamma2);
+                    float widthRatio = (float)Image.Width / drawRect.Width;
+                    float heightRatio = (float)Image.Height / drawRect.Height;
 
-                    if (gamma1 < gamma2)
+                    if (widthRatio < heightRatio)
                     {
-                        drawRect.Width = (int)((float)Image.Width / gamma2);
+                        drawRect.Width = (int)(Image.Width / heightRatio);
                     }
                     else
                     {
-                        drawRect.Height = (int)((float)Image.Height / gamma1);
+                        drawRect.Height = (int)(Image.Height / widthRatio);
                     }
                     gr.DrawImage(Image, drawRect, new Rectangle(0, 0, Image.Width, Image.Height), System.Drawing.GraphicsUnit.Pixel);
                 }
@@ -712,7 +711,7 @@ namespace PrintVersion1
 
         public IStoredDocument ServerDoc;
 
-        System.Threading.Thread tr;
+        System.Threading.Thread waitThread_;
         public bool AskPage;
         public bool Landscape;
         public bool ChoosePrinter;
@@ -731,7 +730,7 @@ namespace PrintVersion1
         /// </summary>
         public void WaitPDF()
         {            
-            string path1 = PDFPath.Replace(".pdf", "_.pdf");
+            string copyPath = PDFPath.Replace(".pdf", "_.pdf");
             while (!System.IO.File.Exists(PDFPath))
             {
                 System.Threading.Thread.Sleep(200);
@@ -741,7 +740,7 @@ namespace PrintVersion1
             {
                 try
                 {
-                    System.IO.File.Copy(PDFPath, path1);
+                    System.IO.File.Copy(PDFPath, copyPath);
                     break;
                 }
                 catch (Exception ex)
@@ -750,7 +749,7 @@ namespace PrintVersion1
                 }
             }
 
-            ServerDoc.Add(path1, true);
+            ServerDoc.Add(copyPath, true);
             while (System.IO.File.Exists(PDFPath))
             {
                 try
@@ -761,7 +760,7 @@ namespace PrintVersion1
                 {
                 }
             }
-            tr.Abort();
+            waitThread_.Abort();
 
         }
 
@@ -776,8 +775,8 @@ namespace PrintVersion1
             ServerDoc.Author = DORLAFEN.User.Current != null ? DORLAFEN.User.Current.Name : "";
             
             //wait PDF is created
-            tr = new System.Threading.Thread(new System.Threading.ThreadStart(WaitPDF));
-            tr.Start();
+            waitThread_ = new System.Threading.Thread(new System.Threading.ThreadStart(WaitPDF));
+            waitThread_.Start();
         }
 
         public string PDFUID = Guid.NewGuid().ToString();
