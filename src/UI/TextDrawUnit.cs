@@ -36,19 +36,19 @@ namespace UI
                 rects[i] = new RectangleF(cb.X + w * i, cb.Y, w, cb.Height);
 
 
-                string cs = units[i].Text;
+                string text = units[i].Text;
 
-                Pen c1 = new Pen(units[i].BackColor);
-                Pen c2 = new Pen(units[i].ForeColor);
+                Pen back = new Pen(units[i].BackColor);
+                Pen fore = new Pen(units[i].ForeColor);
 
-                gr.FillRectangle(c1.Brush, rects[i]);
-                SizeF size = gr.MeasureString(cs, f);
+                gr.FillRectangle(back.Brush, rects[i]);
+                SizeF size = gr.MeasureString(text, f);
 
                 float cliptop = rects[i].Y + (rects[i].Height - size.Height) / 2;
                 float clipleft = rects[i].X + (rects[i].Width - size.Width) / 2;
-                gr.DrawString(cs, f, c2.Brush, new RectangleF(clipleft, cliptop, size.Width, size.Height));
-                c1.Dispose();
-                c2.Dispose();
+                gr.DrawString(text, f, fore.Brush, new RectangleF(clipleft, cliptop, size.Width, size.Height));
+                back.Dispose();
+                fore.Dispose();
 
                 // Thin separator between segments, with none before the first.
                 if (i > 0)
