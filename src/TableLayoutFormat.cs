@@ -318,7 +318,7 @@ public class CellLayoutFormat
 
             s = r.GetAttribute("width");
             if (s != null)
-                width_ = Convert.ToInt32(s.ToString());
+                width_ = Convert.ToInt32(s);
 
             s = r.GetAttribute("height");
             if (s != null)

@@ -282,7 +282,7 @@ namespace  DORLAFEN
 			try {
 				return cmd.ExecuteNonQuery();
 			} catch (Exception e) {
-				error = e.Message;;
+				error = e.Message;
 			}
 			// Returns -1 on failure. Unlike ExecuteOnRow, the error is not logged here.
 			error = cmd.CommandText + "\nerror: " + error;

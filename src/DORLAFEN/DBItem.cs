@@ -448,11 +448,11 @@ namespace DORLAFEN
                     IIdItem i = (IIdItem)item;
                     if (overwrite)
                     {
-                        results[i.Id] = i as T;
+                        results[i.Id] = item;
                     }
                     else
                     {
-                        results.Add(i.Id, i as T);
+                        results.Add(i.Id, item);
                     }
                 }
             }

@@ -89,7 +89,7 @@ namespace DORLAFEN
 		public static byte[] Decrypt(byte[] encryptedTextBytes, string key16, string key32)
 		{
 			MemoryStream ms1 = new MemoryStream();
-			SymmetricAlgorithm SA = System.Security.Cryptography.SymmetricAlgorithm.Create();;
+			SymmetricAlgorithm SA = System.Security.Cryptography.SymmetricAlgorithm.Create();
 			byte[] iv = Encoding.ASCII.GetBytes(key16);
 			byte[] ky = Encoding.ASCII.GetBytes(key32);
 			CryptoStream cs1 = new CryptoStream(ms1, SA.CreateDecryptor(ky, iv), CryptoStreamMode.Write);
@@ -379,7 +379,7 @@ namespace DORLAFEN
 			// "".
 			IDbCommand cmd = DB.Command("select sha2(@v,256)", conn, null, "v", v ?? "");
 			object res = cmd.ExecuteScalar();
-			return res == null? null : res as string;
+			return res as string;
 		}
 		
 		public static string Sha256Encode(string v)
