@@ -191,19 +191,19 @@ namespace DORLAFEN
         {
             string rtnval = InsertBulkQuery(table, list, exclude);
             rtnval += " ON DUPLICATE KEY UPDATE ";
-            var iden = updated.Split(new char[] { ';', ',', ' ' }).Select(s => string.Format("`{0}`=VALUES(`{0}`)", s)).ToList();
-            rtnval += string.Join(",", iden);
+            var assignments = updated.Split(new char[] { ';', ',', ' ' }).Select(s => string.Format("`{0}`=VALUES(`{0}`)", s)).ToList();
+            rtnval += string.Join(",", assignments);
             return rtnval;
         }
         public static string[] InsertBulkQueries<T>(string table, List<T> list, string exclude, int step = 100) where T : Record
         {
             var rtnval = new List<string>();
-            var repmore = list.ToList();
-            while (repmore.Any())
+            var remaining = list.ToList();
+            while (remaining.Any())
             {
-                var part = repmore.Take(step).ToList<Record>();
+                var part = remaining.Take(step).ToList<Record>();
                 rtnval.Add(InsertBulkQuery(table, part, exclude));
-                repmore.RemoveAll(part.Contains);
+                remaining.RemoveAll(part.Contains);
             }
             return rtnval.ToArray();
         }
